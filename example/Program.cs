@@ -1,6 +1,7 @@
 // The host's part of a sign-in, and no more: it creates the plugin as a host does, makes the handshake, plays the
 // visitor's browser against the GitHub stand-in, and prints who the visitor is.
 using System.Buffers.Text;
+using System.Collections.Specialized;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
@@ -44,7 +45,7 @@ Console.WriteLine($"Consent address: {consent.AbsoluteUri}");
 
 // As the visitor's browser: the consent screen sends it back to the panel with a code and the same state.
 using HttpResponseMessage consented = await http.GetAsync(consent);
-var back = HttpUtility.ParseQueryString(consented.Headers.Location?.Query ?? string.Empty);
+NameValueCollection back = HttpUtility.ParseQueryString(consented.Headers.Location?.Query ?? string.Empty);
 if (back["code"] is not string code || back["state"] != state)
 {
     Console.WriteLine($"GitHub sent the visitor back with no code or another state (HTTP {(int)consented.StatusCode}).");

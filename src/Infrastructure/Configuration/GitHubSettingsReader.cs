@@ -79,7 +79,7 @@ public sealed class GitHubSettingsReader
     private string? Read(string key)
     {
         // The indexer gives null for an absent key, which Read treats the same as a blank one.
-        string? textual = _configuration[$"integration:github-signin:{key}"];
+        string? textual = _configuration[$"integration:{PluginId}:{key}"];
 
         return string.IsNullOrWhiteSpace(textual) ? null : textual.Trim();
     }
